@@ -447,10 +447,10 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                         // see if we can parse the string.
                         IVariableParse parser = this._variable as IVariableParse;
 
-                        double newValueDouble;
-                        NumberParseErrorCode error;
+                        double newValueDouble = 0;
+                        NumberParseErrorCode error = default;
 
-                        if (!parser.TryParse(newValueString, this._preferences, null, out newValueDouble, out error))
+                        if (!parser.TryParse(newValueString, this._preferences, null, ref newValueDouble, ref error))
                         {
                             string errorMessage = error == NumberParseErrorCode.NotANumber
                                                         ? Resources.ControlInvalidNumber

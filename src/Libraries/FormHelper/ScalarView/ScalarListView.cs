@@ -749,7 +749,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                             denyEditsRows.Add(RowCount);
                         }
                         foundParents = true;
-                        Debug.WriteLine("    Found row " + row.VariableName);
+                        Debug.WriteLine("    Found row " + row.GetName());
                         AddRowItem(row);
                     }
 

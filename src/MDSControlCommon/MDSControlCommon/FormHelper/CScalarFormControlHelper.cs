@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using CalroVex.CommonComponents.General;
 using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
 using CalroVex.CommonComponents.Variables;
-using CalroVex.Utils.MainApp;
+using static CalroVex.Utils.MainApp;
 
 using CalroVex.CommonComponents.FormHelper.Properties;
 using System.Collections.ObjectModel;

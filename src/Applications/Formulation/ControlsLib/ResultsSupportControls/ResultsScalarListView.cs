@@ -11,7 +11,7 @@ using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.LightlistView;
 using CalroVex.Utils;
-using CalroVex.Utils.MainApp;
+using static CalroVex.Utils.MainApp;
 
 namespace CalroVex.CommonComponents.FormHelper.ScalarView
 {

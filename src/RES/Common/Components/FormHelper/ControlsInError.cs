@@ -44,7 +44,7 @@ namespace CalroVex.CommonComponents.FormHelper
         {
             Control wpfControl = control as Control;
             if (wpfControl is not null)
-                base.ClearError(wpfControl);
+                ClearError(wpfControl);
         }
 
         public void SetError(Control control, string tooltipMessage)
@@ -128,7 +128,7 @@ namespace CalroVex.CommonComponents.FormHelper
             return false;
         }
 
-        public void ClearError(TextBox control)
+        public void ClearError(Control control)
         {
             Image image = FindErrorImageControl(control);
             if (image is not null)

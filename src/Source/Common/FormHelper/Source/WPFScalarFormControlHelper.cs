@@ -14,7 +14,7 @@ using CalroVex.Misc.CustomControls.XAMLDialogTreeControl;
 using CalroVex.Utils;
 using CalroVex.PublicInterfaces.Utils.Enums;
 using CalroVex.CommonComponents.ResultsHandler;
-using CalroVex.Utils.MainApp;
+using static CalroVex.Utils.MainApp;
 
 namespace CalroVex.CommonComponents.FormHelper
 {
@@ -1056,7 +1056,7 @@ namespace CalroVex.CommonComponents.FormHelper
 				grid.RowDefinitions.Clear();
 				grid.Children.Clear();
 				List<ScalarLocation> locations = Scalars.VisibleScalars;
-                List<ScalarWrapper> wrappers = locations.Select(location => Scalars.GetScalar(location)).Where(scalar => scalar.VariableId != Guid.Empty).Select(scalar => new ScalarWrapper(scalar, Preferences, Limits)).ToList();
+                List<ScalarWrapper> wrappers = locations.Select(location => Scalars.GetScalar(location)).Where(scalar => scalar.VariableId != Guid.Empty).Select(scalar => new ScalarWrapper(scalar, Preferences, Limits, false)).ToList();
 				wrappers.Sort(new ScalarWrapper.ScalarWrapperComparer()); // sort by name
 				int nextRow = 0;
 				foreach (ScalarWrapper wrapper in wrappers)
