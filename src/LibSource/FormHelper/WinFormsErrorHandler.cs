@@ -12,7 +12,7 @@ namespace CalroVex.CommonComponents.FormHelper
 		public WinFormsErrorHandler(ErrorProvider errorProvider)
 		{
 			_errorProvider = errorProvider;
-			base.ControlsInError = new WinFormsControlsInError();
+			base.ControlsInError = new WinFormsControlsInError { ErrorProvider = errorProvider };
 		}
 
 		#region Implementation

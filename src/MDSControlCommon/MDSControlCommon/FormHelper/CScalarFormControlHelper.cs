@@ -1038,7 +1038,7 @@ namespace CalroVex.CommonComponents.FormHelper
         {
             bool handleEvent = true;
             // Check if this is doing selective notification
-            if (LimitsIdsToHandle != null)
+            if (LimitsIdsToHandle != null && LimitsIdsToHandle.Count > 0)
             {
                 // If we are selectively notifying then check if the ids have changed
                 bool found = false;
