@@ -1,4 +1,8 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using System.Windows.Forms;
 using CalroVex.CommonComponents.General;
 using CalroVex.CommonComponents.Variables;
@@ -60,8 +64,79 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal(SystemColors.ControlText, label.ForeColor);
                 TestHost.PumpUntil(() => false, 1300);
                 Assert.Equal(SystemColors.Window, label.BackColor);
-                status.Dispose();
             }
+        }
+    
+        [Fact]
+        public void ExtractedScalarGivesValueWithUnitsAndName()
+        {
+            using (var host = new TestHost())
+            {
+                Scalar length = host.AddScalar("ExtractedLength", ValueStorageType.Double, TestHost.LengthVariable(), "12.5");
+                Scalar flag = host.AddScalar("ExtractedFlag", ValueStorageType.Bool, defaultValue: "true");
+                Scalar plain = host.AddScalar("ExtractedPlain", ValueStorageType.Int, defaultValue: "3");
+                var helper = new ScalarExtractedHelper();
+                var prefs = host.Variables.VariablePreferences;
+
+                Assert.Equal("12.50 mm", helper.ExtractNameAndValueFromScalar(length, new ScalarExtracted { Text = "Gap" }, prefs, out string name));
+                Assert.Equal("Gap", name);
+                Assert.Equal("12.50 mm", helper.ExtractNameAndValueFromScalar(length, new ScalarExtracted(), prefs, out name));
+                Assert.Equal("Length", name);
+                Assert.Equal("Yes ", helper.ExtractNameAndValueFromScalar(flag, new ScalarExtracted { Text = "Ready" }, prefs, out name));
+                flag.SetValue(false);
+                Assert.Equal("No ", helper.ExtractNameAndValueFromScalar(flag, new ScalarExtracted { Text = "Ready" }, prefs, out name));
+                Assert.Equal("Ready", name);
+                Assert.Equal("", helper.ExtractNameAndValueFromScalar(plain, new ScalarExtracted(), prefs, out name));
+                Assert.Equal("", name);
+            }
+        }
+
+        [Fact]
+        public void ScalarRefListIsWrittenBesideTheTextFile()
+        {
+            TestHost.Register(new Variable(TestHost.IdOf("varMode"), "Mode") { SwitchTexts = new[] { "Fast", "Slow" } });
+            foreach (string name in new[] { "RefMode", "RefWidth" })
+                ScalarManager2.Instance.Register(new ScalarDefinition(TestHost.IdOf(name), name, ValueStorageType.Int,
+                    name == "RefMode" ? TestHost.IdOf("varMode") : TestHost.LengthVariable().Id));
+            string folder = Path.Combine(Path.GetTempPath(), "ScalarRef" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string file = Path.Combine(folder, "report.txt");
+                File.WriteAllLines(file, new[] { "Width: {RefWidth} wide", "Mode {RefMode}", "no reference", "{NotAScalar}", "again {RefWidth}" });
+                ScalarRefHelper.BuildScalarRefList(file, new VariablePreferences());
+
+                XDocument xml = XDocument.Load(Path.Combine(folder, "report.xml"));
+                var recs = xml.Root.Elements("ScalarVarRec").ToList();
+                Assert.Equal(new[] { "RefMode", "RefWidth" }, recs.Select(r => (string)r.Attribute("name")));
+                Assert.Equal(new[] { "Mode", "Length" }, recs.Select(r => (string)r.Element("RefText")));
+                Assert.Equal(new[] { "Fast", "Slow" }, recs[0].Descendants("SwitchText").Select(t => t.Value));
+                Assert.Empty(recs[1].Descendants("SwitchText"));
+
+                ScalarRefHelper.BuildScalarRefList(Path.Combine(folder, "missing.txt"), new VariablePreferences());
+                Assert.False(File.Exists(Path.Combine(folder, "missing.xml")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ChoiceListHoldsSwitchTextsOrListedVariableNames()
+        {
+            var handler = new VariablesHandler();
+            var prefs = handler.VariablePreferences;
+            Variable mode = TestHost.Register(new Variable(TestHost.IdOf("varChoiceMode"), "ChoiceMode") { SwitchTexts = new[] { "Off", "On" } });
+            Variable count = TestHost.Register(new Variable(TestHost.IdOf("varChoiceCount"), "Count"));
+            Variable list = TestHost.Register(new Variable(TestHost.IdOf("varChoiceList"), "Which")
+            {
+                VariableList = new[] { TestHost.LengthVariable().Id, count.Id }
+            });
+
+            Assert.Equal(new[] { "Off", "On" }, new ScalarFormList(mode, handler, prefs, null));
+            Assert.Equal(new[] { "Length (mm)", "Count" }, new ScalarFormList(list, handler, prefs, null));
+            Assert.Equal(new[] { "Length", "Count" }, new ScalarFormList(list, handler, prefs, null, includeUnits: false));
         }
     }
 }
