@@ -347,6 +347,7 @@ namespace CalroVex.CommonComponents.FormHelper
                         else if (control is ProgressBar)
                         {
                             errorMessage = InitializeProgressBar(control as ProgressBar, scalar, errorMessage);
+                            DataToControl(control);
                         }
                         else if (control is TrackBar)
                         {

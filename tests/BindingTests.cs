@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using CalroVex.CommonComponents.General;
+using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
+using CalroVex.CommonComponents.Variables;
+using CalroVex.Misc.CustomControls;
+using Xunit;
+
+namespace CalroVex.CommonComponents.FormHelper.Tests
+{
+    public class BindingTests
+    {
+        private static Variable Plain(string name, string units = "")
+        {
+            return TestHost.Register(new Variable(TestHost.IdOf("var" + name), name, units) { Precision = 2 });
+        }
+
+        private static Variable Modes()
+        {
+            return TestHost.Register(new Variable(TestHost.IdOf("varMode"), "Mode") { SwitchTexts = new[] { "Off", "Low", "High" } });
+        }
+
+        private static T Add<T>(Panel panel, T control, string name) where T : Control
+        {
+            control.Name = name;
+            panel.Controls.Add(control);
+            return control;
+        }
+
+        [Fact]
+        public void InitializeFormFillsEachKindOfControlAndReportsBadNames()
+        {
+            using (var host = new TestHost())
+            {
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "12.5", ranged: true);
+                host.Limits.SetRange(length.RangeId, 0, 100);
+                host.AddScalar("Flag", ValueStorageType.Bool, Plain("Flag"), "true");
+                host.AddScalar("Mode", ValueStorageType.Int, Modes(), "2");
+                host.AddScalar("Count", ValueStorageType.Int, Plain("Count"), "7");
+                Scalar progress = host.AddScalar("Progress", ValueStorageType.Int, Plain("Progress"), "30", isList: true);
+                progress.SetValue(1, 60);
+                host.AddScalar("Notes", ValueStorageType.String, Plain("Notes"), "hello");
+
+                var panel = new Panel();
+                var guidBox = Add(panel, new TextBox(), "guid" + length.Id.ToString().Replace('-', '_') + "e");
+                var box = Add(panel, new TextBox(), "link_Length_e");
+                var value = Add(panel, new Label(), "link_Length_e");
+                var units = Add(panel, new Label(), "link_Length_u");
+                var both = Add(panel, new Label(), "link_Length_v");
+                var check = Add(panel, new CheckBox(), "link_Flag_e");
+                var combo = Add(panel, new ComboBox(), "link_Mode_e");
+                var radio1 = Add(panel, new RadioButton(), "link_Mode_1");
+                var radio2 = Add(panel, new RadioButton(), "link_Mode_2");
+                var upDown = Add(panel, new NumericUpDown(), "link_Count_e");
+                var bar = Add(panel, new ProgressBar(), "link_Progress_e");
+                var track = Add(panel, new TrackBar(), "link_Length_e");
+                var rich = Add(panel, new RichTextBox(), "link_Notes_e");
+                var primary = new Label();
+                var unitsLabel = new Label();
+                var view = Add(panel, new ControlViewButton(ControlViewButton.ControlViewButtonType.ValueButton, primary, unitsLabel), "link_Length_e");
+                var ranger = Add(panel, new RangerControl(), "link_Length_e");
+                Add(panel, new TextBox(), "link_Nothing_e");
+                Add(panel, new TextBox(), "guidnot_a_guide");
+                Add(panel, new TextBox(), "link_e");
+                Add(panel, new RadioButton(), "link_Mode_3");
+
+                host.Bind(panel, out string errors);
+
+                Assert.Equal("12.5", guidBox.Text);
+                Assert.Equal("12.5", box.Text);
+                Assert.Equal("12.5", value.Text);
+                Assert.Equal("mm", units.Text);
+                Assert.Equal("12.5 mm", both.Text);
+                Assert.True(check.Checked);
+                Assert.Equal(new object[] { "Off", "Low", "High" }, combo.Items.Cast<object>().ToArray());
+                Assert.Equal(2, combo.SelectedIndex);
+                Assert.False(radio1.Checked);
+                Assert.True(radio2.Checked);
+                Assert.Equal("7", upDown.Text); // Mono parses the text into Value only on validation
+                Assert.Equal(60, bar.Maximum);
+                Assert.Equal(30, bar.Value);
+                Assert.Equal(1250, track.Value);
+                Assert.Equal("hello", rich.Text);
+                Assert.Equal("12.5", view.Text);
+                Assert.Equal("12.5", primary.Text);
+                Assert.Equal("mm", unitsLabel.Text);
+                Assert.Equal("12.5 mm", ranger.Text);
+                string[] lines = errors.Split('\n');
+                Assert.Equal(4, lines.Length);
+                foreach (string name in new[] { "link_Nothing_e", "guidnot_a_guide", "link_e", "link_Mode_3" })
+                    Assert.Contains(lines, line => line.Contains(name));
+            }
+        }
+
+        /// <summary>A text box the test types in: each character goes through KeyPress as typed ones do.</summary>
+        private sealed class TypedTextBox : TextBox
+        {
+            public void Type(string text)
+            {
+                Text = string.Empty;
+                foreach (char c in text)
+                {
+                    OnKeyPress(new KeyPressEventArgs(c));
+                    Text += c;
+                }
+            }
+        }
+
+        [Fact]
+        public void PoolChangesReachControlsOnIdleExceptTheOneBeingTypedIn()
+        {
+            using (var host = new TestHost())
+            {
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "5");
+                Scalar width = host.AddScalar("Width", ValueStorageType.Double, TestHost.LengthVariable("Width"), "3");
+                var panel = new Panel();
+                var box = Add(panel, new TypedTextBox(), "link_Length_e");
+                var label = Add(panel, new Label(), "link_Length_e");
+                var widthLabel = Add(panel, new Label(), "link_Width_e");
+                WinFormScalarFormControlHelper helper = host.Bind(panel, out string errors);
+                var entered = new List<Guid>();
+                helper.ValueEnteredAfterTimeout += (sender, e) => entered.Add(e.ScalarId);
+
+                length.SetValue(7.0);
+                Assert.True(TestHost.PumpUntil(() => box.Text == "7" && label.Text == "7"));
+
+                box.Type("9");
+                length.SetValue(8.0);
+                width.SetValue(4.0);
+                Assert.True(TestHost.PumpUntil(() => widthLabel.Text == "4"));
+                Assert.Equal("9", box.Text);
+                Assert.Equal(8, length.GetDouble());
+
+                helper.HandleActiveControlTimeout = true;
+                Assert.True(TestHost.PumpUntil(() => entered.Count > 0, 8000));
+                Assert.Equal(new[] { length.Id }, entered);
+                Assert.Equal(9, length.GetDouble());
+                Assert.True(TestHost.PumpUntil(() => label.Text == "9"));
+            }
+        }
+    }
+}
