@@ -140,5 +140,59 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.True(TestHost.PumpUntil(() => label.Text == "9"));
             }
         }
+
+        private sealed class Editable : IScalarsEditable
+        {
+            public readonly List<Guid> Refused = new List<Guid>();
+
+            public bool IsScalarEditable(Guid scalarId, int viewType) => !Refused.Contains(scalarId);
+
+            public bool IsValueInRange(Guid scalarId, double value, out string errorMessage)
+            {
+                errorMessage = null;
+                return true;
+            }
+        }
+
+        [Fact]
+        public void LimitsShowInToolTipsMoveTrackBarsAndEditabilityDisablesControls()
+        {
+            using (var host = new TestHost())
+            {
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "12.5", ranged: true);
+                host.AddScalar("Width", ValueStorageType.Double, TestHost.LengthVariable("Width"), "3");
+                host.Limits.SetRange(length.RangeId, 0, 100);
+                var panel = new Panel();
+                var box = Add(panel, new TextBox(), "link_Length_e");
+                var track = Add(panel, new TrackBar(), "link_Length_e");
+                var widthBox = Add(panel, new TextBox(), "link_Width_e");
+                var editable = new Editable();
+                WinFormScalarFormControlHelper helper = host.Bind(panel, out string errors, editable);
+
+                Assert.Equal("0 to 100 mm", helper.GetToolTip(box));
+                Assert.Equal(10000, track.Maximum);
+                host.Limits.SetRange(length.RangeId, 10, 50);
+                Assert.True(TestHost.PumpUntil(() => track.Maximum == 5000));
+                Assert.Equal(1000, track.Minimum);
+                Assert.Equal("10 to 50 mm", helper.GetToolTip(box));
+
+                Assert.True(box.Enabled);
+                editable.Refused.Add(length.Id);
+                helper.UpdateFormEnable(panel);
+                Assert.False(box.Enabled);
+                Assert.True(widthBox.Enabled);
+
+                Guid other = TestHost.IdOf("rangeOther");
+                host.Limits.SetRange(other, 0, 20);
+                var limits = new List<ILimitsPool> { host.Limits };
+                Variable variable = TestHost.LengthVariable();
+                IVariablePreferences preferences = host.Variables.VariablePreferences;
+                Assert.Null(CScalarFormControlHelper.CheckValueInRange(30, length, variable, preferences, limits, null, out double limited));
+                Assert.Contains("0 to 20 mm", CScalarFormControlHelper.CheckValueInRange(30, length, variable, preferences, limits, null, other, out limited));
+                Assert.Equal(20, limited);
+                Assert.Contains("0 to 20 mm", CScalarFormControlHelper.CheckValueInRange(30, length, variable, preferences, limits, null, 0, other, out limited));
+                Assert.Null(CScalarFormControlHelper.CheckValueInRange(15, length, variable, preferences, limits, null, other, out limited));
+            }
+        }
     }
 }
