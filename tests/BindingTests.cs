@@ -194,5 +194,44 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Null(CScalarFormControlHelper.CheckValueInRange(15, length, variable, preferences, limits, null, other, out limited));
             }
         }
+
+        [Fact]
+        public void ViewButtonMenuOverridesTheUnitsOfItsScalar()
+        {
+            using (var host = new TestHost())
+            {
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "12.7");
+                var panel = new Panel();
+                var primary = new Label();
+                var units = new Label();
+                var view = Add(panel, new ControlViewButton(ControlViewButton.ControlViewButtonType.Standard, primary, units), "link_Length_e");
+                var box = Add(panel, new TextBox(), "link_Length_e");
+                WinFormScalarFormControlHelper helper = host.Bind(panel, out string errors);
+                Assert.Equal("12.7", primary.Text);
+
+                Menu.MenuItemCollection items = view.ContextMenu.MenuItems;
+                Assert.Equal(new[] { "mm", "in" }, items.Cast<MenuItem>().Select(item => item.Text).ToArray());
+                items[1].PerformClick();
+                Assert.True(TestHost.PumpUntil(() => primary.Text == "0.5" && units.Text == "in" && box.Text == "0.5"));
+                var overrides = helper.GetScalarOverrideList();
+                Assert.Equal(length.Id, overrides.Single().ScalarId);
+                Assert.Equal("in", overrides.Single().Unit.Units);
+
+                helper.ClearScalarOverrideList();
+                Assert.Empty(helper.GetScalarOverrideList());
+                Assert.True(TestHost.PumpUntil(() => primary.Text == "12.7" && units.Text == "mm" && box.Text == "12.7"));
+
+                // A dialog opened again takes the saved overrides before it binds.
+                var again = new Panel();
+                var againBox = Add(again, new TextBox(), "link_Length_e");
+                using (var helper2 = new WinFormScalarFormControlHelper(host.Pool, host.Variables, host.Variables.VariablePreferences,
+                    new List<ILimitsPool>(), null, 0, again))
+                {
+                    helper2.SetScalarOverrideList(overrides);
+                    helper2.InitializeForm(again);
+                    Assert.Equal("0.5", againBox.Text);
+                }
+            }
+        }
     }
 }

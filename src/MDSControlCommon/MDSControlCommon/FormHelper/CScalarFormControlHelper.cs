@@ -596,6 +596,12 @@ namespace CalroVex.CommonComponents.FormHelper
             foreach (Guid id in new List<Guid>(_scalarUnitOverrides.Keys))
             {
                 _scalarUnitOverrides.Remove(id);
+                Scalar scalar = GetScalar(id);
+                VariableWithOverride variable = scalar != null ? GetVariable(scalar) as VariableWithOverride : null;
+                if (variable != null)
+                {
+                    variable.SetOverride(VariableOverrideType.Video, null);
+                }
                 OnScalarOverrideChanged(id);
             }
         } // ClearScalarOverrideList
