@@ -233,5 +233,85 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 }
             }
         }
+
+        private sealed class Instrument : IInstrument, IInstrumentDataSupport
+        {
+            public ILimitsPool Limits { get; } = new LimitsPool();
+        }
+
+        /// <summary>A scalar dialog as a host derives it.</summary>
+        private sealed class Dialog : ScalarFormUserControlBase
+        {
+            private readonly Panel _master = new Panel();
+            public readonly List<Guid> Changed = new List<Guid>();
+
+            public Dialog(params Control[] controls)
+            {
+                _master.Controls.AddRange(controls);
+                Controls.Add(_master);
+                foreach (Control control in controls)
+                    AddControl(control);
+            }
+
+            public override Panel MasterForm => _master;
+            public WinFormScalarFormControlHelper Helper => PanelHelper;
+            public bool HasErrors => AnyErrors();
+            public void Initialize(IInstrument instrument, ScalarPool pool, ErrorProvider errorProvider) =>
+                InitializePanelHelper(instrument, pool, errorProvider);
+            protected override void OnScalarChanged(Guid scalarId) => Changed.Add(scalarId);
+        }
+
+        [Fact]
+        public void ScalarDialogBindsWithTheInstrumentsLimits()
+        {
+            using (var host = new TestHost())
+            {
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "5", ranged: true);
+                Scalar width = host.AddScalar("Width", ValueStorageType.Double, TestHost.LengthVariable("Width"), "3");
+                var instrument = new Instrument();
+                ((LimitsPool)instrument.Limits).SetRange(length.RangeId, 0, 100);
+                var box = new TextBox { Name = "link_Length_e" };
+                var dialog = new Dialog(box);
+                host.Form.Controls.Add(dialog);
+                host.Form.Show();
+                dialog.Initialize(instrument, host.Pool, host.ErrorProvider);
+                Assert.Equal("5", box.Text);
+                Assert.False(dialog.HasErrors);
+
+                box.Text = "500";
+                dialog.Helper.ValidateForm(dialog.MasterForm);
+                Assert.True(dialog.HasErrors);
+                Assert.Equal(5, length.GetDouble());
+
+                using (Transaction.On(host.Pool))
+                {
+                    length.SetValue(6.0);
+                    width.SetValue(4.0);
+                    length.SetValue(7.0);
+                }
+                Assert.Equal(new[] { length.Id, width.Id }, dialog.Changed);
+            }
+        }
+
+        [Fact]
+        public void ErrorHandlerShowsErrorsOnItsErrorProvider()
+        {
+            using (var host = new TestHost())
+            {
+                var box = new TextBox { Name = "entry" };
+                host.Form.Controls.Add(box);
+                host.Form.Show();
+                var handler = new WinFormsErrorHandler(host.ErrorProvider);
+                Assert.False(handler.HasControlsInError);
+
+                handler.ControlsInError.SetError(box, "Too big");
+                Assert.Equal("Too big", host.ErrorProvider.GetError(box));
+                Assert.True(handler.HasControlsInError);
+
+                handler.ControlsInError.ClearError(box);
+                Assert.Equal("", host.ErrorProvider.GetError(box));
+                Assert.False(handler.HasControlsInError);
+            }
+        }
     }
 }
