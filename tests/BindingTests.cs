@@ -42,6 +42,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Scalar progress = host.AddScalar("Progress", ValueStorageType.Int, Plain("Progress"), "30", isList: true);
                 progress.SetValue(1, 60);
                 host.AddScalar("Notes", ValueStorageType.String, Plain("Notes"), "hello");
+                host.AddScalar("Bare", ValueStorageType.Double);
 
                 var panel = new Panel();
                 var guidBox = Add(panel, new TextBox(), "guid" + length.Id.ToString().Replace('-', '_') + "e");
@@ -65,6 +66,8 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Add(panel, new TextBox(), "guidnot_a_guide");
                 Add(panel, new TextBox(), "link_e");
                 Add(panel, new RadioButton(), "link_Mode_3");
+                Add(panel, new RadioButton(), "link_Notes_1");
+                Add(panel, new TextBox(), "link_Bare_e");
 
                 host.Bind(panel, out string errors);
 
@@ -88,8 +91,8 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal("mm", unitsLabel.Text);
                 Assert.Equal("12.5 mm", ranger.Text);
                 string[] lines = errors.Split('\n');
-                Assert.Equal(4, lines.Length);
-                foreach (string name in new[] { "link_Nothing_e", "guidnot_a_guide", "link_e", "link_Mode_3" })
+                Assert.Equal(6, lines.Length);
+                foreach (string name in new[] { "link_Nothing_e", "guidnot_a_guide", "link_e", "link_Mode_3", "link_Notes_1", "link_Bare_e" })
                     Assert.Contains(lines, line => line.Contains(name));
             }
         }
@@ -159,9 +162,11 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
         {
             using (var host = new TestHost())
             {
-                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "12.5", ranged: true);
-                host.AddScalar("Width", ValueStorageType.Double, TestHost.LengthVariable("Width"), "3");
+                Variable variable = TestHost.LengthVariable();
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, variable, "12.5", ranged: true);
+                Scalar width = host.AddScalar("Width", ValueStorageType.Double, TestHost.LengthVariable("Width"), "3", ranged: true);
                 host.Limits.SetRange(length.RangeId, 0, 100);
+                host.Limits.SetRange(width.RangeId, 0, 10);
                 var panel = new Panel();
                 var box = Add(panel, new TextBox(), "link_Length_e");
                 var track = Add(panel, new TrackBar(), "link_Length_e");
@@ -175,6 +180,9 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.True(TestHost.PumpUntil(() => track.Maximum == 5000));
                 Assert.Equal(1000, track.Minimum);
                 Assert.Equal("10 to 50 mm", helper.GetToolTip(box));
+                Assert.Equal("", host.ErrorProvider.GetError(widthBox));
+                host.Limits.SetRange(width.RangeId, 0, 2); // no track bar on it: the form is validated again
+                Assert.Contains("0 to 2 mm", host.ErrorProvider.GetError(widthBox));
 
                 Assert.True(box.Enabled);
                 editable.Refused.Add(length.Id);
@@ -185,7 +193,6 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Guid other = TestHost.IdOf("rangeOther");
                 host.Limits.SetRange(other, 0, 20);
                 var limits = new List<ILimitsPool> { host.Limits };
-                Variable variable = TestHost.LengthVariable();
                 IVariablePreferences preferences = host.Variables.VariablePreferences;
                 Assert.Null(CScalarFormControlHelper.CheckValueInRange(30, length, variable, preferences, limits, null, out double limited));
                 Assert.Contains("0 to 20 mm", CScalarFormControlHelper.CheckValueInRange(30, length, variable, preferences, limits, null, other, out limited));
@@ -282,6 +289,8 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 dialog.Helper.ValidateForm(dialog.MasterForm);
                 Assert.True(dialog.HasErrors);
                 Assert.Equal(5, length.GetDouble());
+                box.Enabled = false; // disabled controls do not count
+                Assert.False(dialog.HasErrors);
 
                 using (Transaction.On(host.Pool))
                 {
@@ -307,6 +316,9 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 handler.ControlsInError.SetError(box, "Too big");
                 Assert.Equal("Too big", host.ErrorProvider.GetError(box));
                 Assert.True(handler.HasControlsInError);
+                box.Visible = false; // hidden controls do not count
+                Assert.False(handler.HasControlsInError);
+                box.Visible = true;
 
                 handler.ControlsInError.ClearError(box);
                 Assert.Equal("", host.ErrorProvider.GetError(box));
