@@ -34,7 +34,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
         {
             using (var host = new TestHost())
             {
-                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "12.5", ranged: true);
+                Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "2.3", ranged: true);
                 host.Limits.SetRange(length.RangeId, 0, 100);
                 host.AddScalar("Flag", ValueStorageType.Bool, Plain("Flag"), "true");
                 host.AddScalar("Mode", ValueStorageType.Int, Modes(), "2");
@@ -71,11 +71,11 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
 
                 host.Bind(panel, out string errors);
 
-                Assert.Equal("12.5", guidBox.Text);
-                Assert.Equal("12.5", box.Text);
-                Assert.Equal("12.5", value.Text);
+                Assert.Equal("2.3", guidBox.Text);
+                Assert.Equal("2.3", box.Text);
+                Assert.Equal("2.3", value.Text);
                 Assert.Equal("mm", units.Text);
-                Assert.Equal("12.5 mm", both.Text);
+                Assert.Equal("2.3 mm", both.Text);
                 Assert.True(check.Checked);
                 Assert.Equal(new object[] { "Off", "Low", "High" }, combo.Items.Cast<object>().ToArray());
                 Assert.Equal(2, combo.SelectedIndex);
@@ -84,12 +84,13 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal("7", upDown.Text); // Mono parses the text into Value only on validation
                 Assert.Equal(60, bar.Maximum);
                 Assert.Equal(30, bar.Value);
-                Assert.Equal(1250, track.Value);
+                Assert.Equal(230, track.Value);
+                Assert.Equal(2.3, length.GetDouble()); // showing the value on the track bar leaves it as it was
                 Assert.Equal("hello", rich.Text);
-                Assert.Equal("12.5", view.Text);
-                Assert.Equal("12.5", primary.Text);
+                Assert.Equal("2.3", view.Text);
+                Assert.Equal("2.3", primary.Text);
                 Assert.Equal("mm", unitsLabel.Text);
-                Assert.Equal("12.5 mm", ranger.Text);
+                Assert.Equal("2.3 mm", ranger.Text);
                 string[] lines = errors.Split('\n');
                 Assert.Equal(6, lines.Length);
                 foreach (string name in new[] { "link_Nothing_e", "guidnot_a_guide", "link_e", "link_Mode_3", "link_Notes_1", "link_Bare_e" })

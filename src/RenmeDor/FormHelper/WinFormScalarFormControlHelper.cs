@@ -1099,7 +1099,7 @@ namespace CalroVex.CommonComponents.FormHelper
                     value = trackBarLimit.LimitValue(value);
                 }
 
-                trackBar.Value = (int) value;
+                trackBar.Value = (int) Math.Round(value);
             }
         }
 
