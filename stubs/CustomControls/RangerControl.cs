@@ -9,19 +9,12 @@ namespace CalroVex.Misc.CustomControls
         public RangerControl()
         {
             SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true);
-            Units = string.Empty;
         }
-
-        public float CurrentValue { get; private set; }
-
-        public string Units { get; private set; }
 
         /// <summary>Stores the value and units and shows them as "value units".</summary>
         public void SetCurrentValue(float value, string units)
         {
-            CurrentValue = value;
-            Units = units ?? string.Empty;
-            Text = Units.Length > 0 ? value.ToString() + " " + Units : value.ToString();
+            Text = string.IsNullOrEmpty(units) ? value.ToString() : value.ToString() + " " + units;
             Invalidate();
         }
 

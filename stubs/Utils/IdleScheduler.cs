@@ -16,11 +16,6 @@ namespace CalroVex.Utils
 
         private readonly List<Client> _clients = new List<Client>();
 
-        public int ClientCount
-        {
-            get { return _clients.Count; }
-        }
-
         /// <summary>Calls <paramref name="handler"/> every <paramref name="interval"/> (a handler added twice is re-scheduled, not doubled).
         /// Each client has its own timer, so <paramref name="priority"/> orders nothing here.</summary>
         public void AddClientForIdleProcessing(int priority, TimeSpan interval, EventHandler handler)
