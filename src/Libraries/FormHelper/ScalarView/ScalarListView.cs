@@ -741,17 +741,14 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
 
                 if (row.Scalar.IsList)
                 {
-                    if (!DisplayCategories)
+                    row.ImageIndex = 0;
+                    if (row.Scalar.Editable)
                     {
-                        row.ImageIndex = 0;
-                        if (row.Scalar.Editable)
-                        {
-                            denyEditsRows.Add(RowCount);
-                        }
-                        foundParents = true;
-                        Debug.WriteLine("    Found row " + row.GetName());
-                        AddRowItem(row);
+                        denyEditsRows.Add(RowCount);
                     }
+                    foundParents = true;
+                    Debug.WriteLine("    Found row " + row.GetName());
+                    AddRowItem(row);
 
                     // Rows with parents and children (more complex data structure)
                     for (int i = 0; i < row.Scalar.Count; i++)
