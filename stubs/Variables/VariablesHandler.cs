@@ -65,9 +65,6 @@ namespace CalroVex.CommonComponents.Variables
         public IVariablePreferences VariablePreferences { get; }
         public VariableOverrideCollection SystemOverrides { get; }
 
-        /// <summary>Does the loading for LoadSettings (the handler itself keeps no settings store).</summary>
-        public Action<VariablesHandlerSettingsType, object> SettingsLoader { get; set; }
-
         /// <summary>A new VariableWithOverride for the registered variable, or null when there is none.</summary>
         public IVariableDisplay GetVariable(Guid variableId)
         {
@@ -75,9 +72,12 @@ namespace CalroVex.CommonComponents.Variables
             return variable != null ? new VariableWithOverride(variable) : null;
         }
 
+        /// <summary>
+        /// Reloads settings of the given type. This handler caches none: GetVariable reads every variable, user
+        /// scalars' ones included, fresh from VariablesManager, so there is nothing to reload.
+        /// </summary>
         public void LoadSettings(VariablesHandlerSettingsType type, object source)
         {
-            SettingsLoader?.Invoke(type, source);
         }
     }
 
