@@ -38,7 +38,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 host.Limits.SetRange(length.RangeId, 0, 100);
                 host.AddScalar("Flag", ValueStorageType.Bool, Plain("Flag"), "true");
                 host.AddScalar("Mode", ValueStorageType.Int, Modes(), "2");
-                host.AddScalar("Count", ValueStorageType.Int, Plain("Count"), "7");
+                Scalar count = host.AddScalar("Count", ValueStorageType.Int, Plain("Count"), "7");
                 Scalar progress = host.AddScalar("Progress", ValueStorageType.Int, Plain("Progress"), "30", isList: true);
                 progress.SetValue(1, 60);
                 host.AddScalar("Notes", ValueStorageType.String, Plain("Notes"), "hello");
@@ -81,7 +81,8 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal(2, combo.SelectedIndex);
                 Assert.False(radio1.Checked);
                 Assert.True(radio2.Checked);
-                Assert.Equal("7", upDown.Text); // Mono parses the text into Value only on validation
+                Assert.Equal("7", upDown.Text);
+                Assert.Equal(7, upDown.Value);
                 Assert.Equal(60, bar.Maximum);
                 Assert.Equal(30, bar.Value);
                 Assert.Equal(230, track.Value);
@@ -95,6 +96,9 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal(6, lines.Length);
                 foreach (string name in new[] { "link_Nothing_e", "guidnot_a_guide", "link_e", "link_Mode_3", "link_Notes_1", "link_Bare_e" })
                     Assert.Contains(lines, line => line.Contains(name));
+
+                upDown.UpButton();
+                Assert.Equal(8, count.GetNumericValue());
             }
         }
 

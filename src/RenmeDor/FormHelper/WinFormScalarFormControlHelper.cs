@@ -1365,6 +1365,11 @@ namespace CalroVex.CommonComponents.FormHelper
         {
             if (scalarAndVariable != null)
             {
+                if (scalarAndVariable.IsNumeric)
+                {
+                    double shownValue = scalarAndVariable.ConvertToDisplay(scalarAndVariable.GetNumericValue());
+                    control.Value = (decimal)Math.Max((double)control.Minimum, Math.Min((double)control.Maximum, shownValue));
+                }
                 control.Text = scalarAndVariable.MakeValueText();
                 if (scalarAndVariable.IsNumeric)
                 {
