@@ -19,7 +19,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
 
         private static Variable Modes()
         {
-            return TestHost.Register(new Variable(TestHost.IdOf("varMode"), "Mode") { SwitchTexts = new[] { "Off", "Low", "High" } });
+            return TestHost.Register(new Variable(TestHost.IdOf("varMode"), "Mode") { Precision = 0, SwitchTexts = new[] { "Off", "Low", "High" } });
         }
 
         private static T Add<T>(Panel panel, T control, string name) where T : Control
@@ -37,7 +37,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Scalar length = host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "2.3", ranged: true);
                 host.Limits.SetRange(length.RangeId, 0, 100);
                 host.AddScalar("Flag", ValueStorageType.Bool, Plain("Flag"), "true");
-                host.AddScalar("Mode", ValueStorageType.Int, Modes(), "2");
+                Scalar mode = host.AddScalar("Mode", ValueStorageType.Int, Modes(), "2");
                 Scalar count = host.AddScalar("Count", ValueStorageType.Int, Plain("Count"), "7");
                 Scalar progress = host.AddScalar("Progress", ValueStorageType.Int, Plain("Progress"), "30", isList: true);
                 progress.SetValue(1, 60);
@@ -57,6 +57,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 var upDown = Add(panel, new NumericUpDown(), "link_Count_e");
                 var bar = Add(panel, new ProgressBar(), "link_Progress_e");
                 var track = Add(panel, new TrackBar(), "link_Length_e");
+                var modeTrack = Add(panel, new TrackBar(), "link_Mode_t"); // no range id: the variable's own range
                 var rich = Add(panel, new RichTextBox(), "link_Notes_e");
                 var primary = new Label();
                 var unitsLabel = new Label();
@@ -87,6 +88,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal(30, bar.Value);
                 Assert.Equal(230, track.Value);
                 Assert.Equal(2.3, length.GetDouble()); // showing the value on the track bar leaves it as it was
+                Assert.Equal(new[] { 0, 2, 2 }, new[] { modeTrack.Minimum, modeTrack.Maximum, modeTrack.Value });
                 Assert.Equal("hello", rich.Text);
                 Assert.Equal("2.3", view.Text);
                 Assert.Equal("2.3", primary.Text);
@@ -99,6 +101,8 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
 
                 upDown.UpButton();
                 Assert.Equal(8, count.GetNumericValue());
+                modeTrack.Value = 1;
+                Assert.Equal(1, mode.GetNumericValue());
             }
         }
 

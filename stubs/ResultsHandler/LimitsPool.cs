@@ -91,10 +91,12 @@ namespace CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral
             return true;
         }
 
-        /// <summary>The scalar's range from the first pool that has it, or null when it has none.</summary>
+        /// <summary>
+        /// The scalar's range from the first pool that has it; when none has, the variable's own range, 0 to its MaxRange.
+        /// </summary>
         public static DoubleRange GetRange(Scalar scalar, IVariableDisplay variable, IVariablePreferences preferences, List<ILimitsPool> limits)
         {
-            return ResolveRange(scalar, limits, 0, Guid.Empty);
+            return ResolveRange(scalar, limits, 0, Guid.Empty) ?? (variable != null ? new DoubleRange(0, variable.MaxRange) : null);
         }
 
         /// <summary>
