@@ -104,6 +104,12 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Editor(list).Text = "Factor";
                 Key(Editor(list), Keys.Enter);
                 Assert.Equal(new[] { "Main|", "Length|5.00", "User|", "Factor|4", "Click here to add a scalar|" }, Rows(list));
+                Click(list, 5, RowY(3));
+                Key(list, Keys.F2);
+                Editor(list).Text = "Length";
+                Key(Editor(list), Keys.Enter);
+                Assert.Equal(2, boxes.Seen.Count);
+                Assert.Equal(new[] { "Main|", "Length|5.00", "User|", "Factor|4", "Click here to add a scalar|" }, Rows(list));
 
                 list.HandleCmd(new MenuItemWrapper("UserScalarsAdd"));
                 TypeAndEnter(list, "Bias");
@@ -157,7 +163,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Same(value, Editor(list));
                 other.Focus();
                 Assert.True(TestHost.PumpUntil(() => Editor(list) == null));
-                Assert.Equal("", value.Text);
+                Assert.Equal("5.00", value.Text);
                 Assert.Equal("Length|5.00", Rows(list)[1]);
                 Assert.Empty(boxes.Seen);
             }

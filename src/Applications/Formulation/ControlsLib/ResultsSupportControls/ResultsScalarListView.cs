@@ -153,7 +153,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
 
         #region Methods - Private
 
-        void AddUserScalar(string scalarName, string scalarValue)
+        ResultsScalars.AddUserScalarResult AddUserScalar(string scalarName, string scalarValue)
         {
             ResultsScalars.AddUserScalarResult result = ResultsScalars.AddUserScalar(scalarName, scalarValue, true);
             if (result == ResultsScalars.AddUserScalarResult.FailedToCreateScalar)
@@ -173,6 +173,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                                   MessageBoxButtons.OK, MessageBoxIcon.Warning, "");
                 OnModalFormClosed();
             }
+            return result;
         }
 
         void Remove()
@@ -460,8 +461,8 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                         double currentScalarValue = scalar.GetDouble();
                         using (Transaction t = Transaction.On(ResultsScalars))
                         {
-                            ResultsScalars.UserScalars.Remove(scalarKey);
-                            AddUserScalar(scalarName, currentScalarValue.ToString());
+                            if (AddUserScalar(scalarName, currentScalarValue.ToString()) == ResultsScalars.AddUserScalarResult.Added)
+                                ResultsScalars.UserScalars.Remove(scalarKey);
                         }
                     }
                 }

@@ -11,7 +11,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
 
         static readonly char[] ForbiddenChars = { ' ', '+', '-', '*', '/', '^', '(', ')', ':', '#' };
         bool _completeEdit = false;
-        readonly string _initialText;
+        string _initialText;
         #endregion
 
         #region Properties - Public
@@ -50,6 +50,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
             {
                 string text = value as string;
                 base.Text = value == null ? string.Empty : text;
+                _initialText = Text;
             }
         }
 
