@@ -208,7 +208,7 @@ namespace CalroVex.CommonComponents.FormHelper
                 }
             }
 
-            return Size.Empty;
+            return new Size(0, 0);
         }
 
         private Typeface GetTypeface(FrameworkElement control)
