@@ -190,7 +190,7 @@ namespace CalroVex.CommonComponents.FormHelper
                         if (index >= 0 && index < comboBox.Items.Count)
                         {
                             comboBox.SelectedIndex = index;
-                        };
+                        }
                     }
                 }
                 else if (control is ProgressBar)
@@ -211,7 +211,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception e)
             {
-                NotifyNoDialog(14467, Properties.Resources.DataToControlFail, control, e);
+                NotifyNoDialog(NotificationNumber.DataToControlFail, Properties.Resources.DataToControlFail, control, e);
             }
         }
 
@@ -258,7 +258,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception e)
             {
-                NotifyNoDialog(14468, Properties.Resources.ControlToDataFail, control, e);
+                NotifyNoDialog(NotificationNumber.ControlToDataFail, Properties.Resources.ControlToDataFail, control, e);
                 passed = false;
             }
             return passed;
@@ -362,7 +362,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception e)
             {
-                NotifyNoDialog(14469, Properties.Resources.InitializeControlFail, control, e);
+                NotifyNoDialog(NotificationNumber.InitializeControlFail, Properties.Resources.InitializeControlFail, control, e);
                 errorMessage = AppendErrorMessage(string.Format(Properties.Resources.InitializeControlFailUser,
                     control != null ? control.Name : Properties.Resources.WinFormScalarFormControlHelper_InitializeControl_Unknown), errorMessage);
             }
@@ -389,7 +389,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception e)
             {
-                NotifyNoDialog(14470, Properties.Resources.UpdateControlFail, control, e);
+                NotifyNoDialog(NotificationNumber.UpdateControlFail, Properties.Resources.UpdateControlFail, control, e);
             }
         }
 
@@ -417,7 +417,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception e)
             {
-                NotifyNoDialog(14470, Properties.Resources.UpdateControlFail, control, e);
+                NotifyNoDialog(NotificationNumber.UpdateControlFail, Properties.Resources.UpdateControlFail, control, e);
             }
         }
 
@@ -442,7 +442,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception e)
             {
-                NotifyNoDialog(14471, Properties.Resources.GetToolTipFail, control, e);
+                NotifyNoDialog(NotificationNumber.GetToolTipFail, Properties.Resources.GetToolTipFail, control, e);
             }
 
             return toolTip;
@@ -693,7 +693,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                MainAppNotify.NotifyNoDialog(NotificationLevel.NonFatalError, 14461, Properties.Resources.ScalarChangedFail, exc);
+                MainAppNotify.NotifyNoDialog(NotificationLevel.NonFatalError, NotificationNumber.ScalarChangedFail, Properties.Resources.ScalarChangedFail, exc);
             }
         }
 
@@ -900,7 +900,7 @@ namespace CalroVex.CommonComponents.FormHelper
                 }
                 catch (Exception exc)
                 {
-                    MainAppNotify.NotifyNoDialog(NotificationLevel.NonFatalError, 14462, Properties.Resources.MenuItemClickFail, exc);
+                    MainAppNotify.NotifyNoDialog(NotificationLevel.NonFatalError, NotificationNumber.MenuItemClickFail, Properties.Resources.MenuItemClickFail, exc);
                 }
             }
         }
@@ -1070,7 +1070,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14472, Properties.Resources.SliderValueChangedFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.SliderValueChangedFail, Properties.Resources.SliderValueChangedFail, sender, exc);
             }
         }
 
@@ -1287,7 +1287,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14456, Properties.Resources.RadioButtonCheckedFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.RadioButtonCheckedFail, Properties.Resources.RadioButtonCheckedFail, sender, exc);
             }
         }
 
@@ -1334,7 +1334,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14460, Properties.Resources.SelectorSelectionChangedFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.SelectorSelectionChangedFail, Properties.Resources.SelectorSelectionChangedFail, sender, exc);
             }
         }
 
@@ -1505,7 +1505,7 @@ namespace CalroVex.CommonComponents.FormHelper
                     {
                         if (ActiveControl != null)
                         {
-                            if ((DateTime.Now - TimeLastKeyPress).TotalSeconds > 5)
+                            if ((DateTime.Now - TimeLastKeyPress).TotalSeconds > TextEntryTimeoutTime)
                             {
                                 timedOutControl = ActiveControl;
                                 ActiveControl = null;
@@ -1528,7 +1528,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                MainAppNotify.NotifyNoDialog(NotificationLevel.NonFatalError, 14453, Properties.Resources.OnIdleTickFail, exc);
+                MainAppNotify.NotifyNoDialog(NotificationLevel.NonFatalError, NotificationNumber.OnIdleTickFail, Properties.Resources.OnIdleTickFail, exc);
             }
         }
 
@@ -1567,7 +1567,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14450, Properties.Resources.ControlLostFocusFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.ControlLostFocusFail, Properties.Resources.ControlLostFocusFail, sender, exc);
             }
         }
 
@@ -1579,7 +1579,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14463, Properties.Resources.UpDownValueChangedFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.UpDownValueChangedFail, Properties.Resources.UpDownValueChangedFail, sender, exc);
             }
         }
 
@@ -1615,7 +1615,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14451, Properties.Resources.ControlTextChangedFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.ControlTextChangedFail, Properties.Resources.ControlTextChangedFail, sender, exc);
             }
         }
 
@@ -1628,7 +1628,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14464, Properties.Resources.ControlKeyPressFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.ControlKeyPressFail, Properties.Resources.ControlKeyPressFail, sender, exc);
             }
         }
 
@@ -1640,7 +1640,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14465, Properties.Resources.CheckBoxCheckedFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.CheckBoxCheckedFail, Properties.Resources.CheckBoxCheckedFail, sender, exc);
             }
         }
 
@@ -1673,7 +1673,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                NotifyNoDialog(14466, Properties.Resources.ControlToolTipOpeningFail, sender, exc);
+                NotifyNoDialog(NotificationNumber.ControlToolTipOpeningFail, Properties.Resources.ControlToolTipOpeningFail, sender, exc);
             }
         }
 
@@ -1902,7 +1902,6 @@ namespace CalroVex.CommonComponents.FormHelper
         #endregion
 
         #region Limits
-
 
         public bool UpdateLimits(Panel formToUpdate, List<Guid> rangeIdsChanged)
         {

@@ -124,7 +124,7 @@ namespace CalroVex.CommonComponents.FormHelper
                 }
                 catch (Exception exc)
                 {
-                    WPFScalarFormControlHelper.NotifyNoDialog(14458, Resources.GridEditGridSizeChangedFail, sender, exc);
+                    WPFScalarFormControlHelper.NotifyNoDialog(NotificationNumber.GridEditGridSizeChangedFail, Resources.GridEditGridSizeChangedFail, sender, exc);
                 }
                 finally
                 {
@@ -195,7 +195,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             catch (Exception exc)
             {
-                WPFScalarFormControlHelper.NotifyNoDialog(14459, Resources.GridEditCellChangedFail, sender, exc);
+                WPFScalarFormControlHelper.NotifyNoDialog(NotificationNumber.GridEditCellChangedFail, Resources.GridEditCellChangedFail, sender, exc);
             }
         }
 
