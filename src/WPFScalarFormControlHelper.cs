@@ -553,7 +553,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14452, CalroVex.CommonComponents.FormHelper.Properties.Resources.TextBoxKeyUpFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.TextBoxKeyUpFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.TextBoxKeyUpFail, sender, exc);
 			}
 		}
 
@@ -584,7 +584,7 @@ namespace CalroVex.CommonComponents.FormHelper
 				FrameworkElement controlToScalar = null;
 				if (ActiveControl != null)
 				{
-					if ((System.DateTime.Now - TimeLastKeyPress).TotalSeconds > 5)
+					if ((System.DateTime.Now - TimeLastKeyPress).TotalSeconds > TextEntryTimeoutTime)
 					{
 						controlToScalar = ActiveControl;
 						SetActiveControl(null);
@@ -601,7 +601,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				MainAppNotify.NotifyNoDialog(NotificationLevel.Debug, 14453, CalroVex.CommonComponents.FormHelper.Properties.Resources.OnIdleTickFail, exc);
+				MainAppNotify.NotifyNoDialog(NotificationLevel.Debug, NotificationNumber.OnIdleTickFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.OnIdleTickFail, exc);
 			}
 		}
 
@@ -649,11 +649,11 @@ namespace CalroVex.CommonComponents.FormHelper
 				if (button != null && button.Parent != null && button.Parent is StackPanel)
 				{
 					StackPanel parent = button.Parent as StackPanel;
-					foreach (var stack in parent.Children)  // have to go searching since how it works is find the first
+					foreach (var child in parent.Children)  // have to go searching since how it works is find the first
 					{
-						if (stack is TextBox)
+						if (child is TextBox)
 						{
-							TextBox textBox = stack as TextBox;
+							TextBox textBox = child as TextBox;
 
                             System.Windows.Forms.FileDialog dialog;
 
@@ -681,7 +681,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14454, CalroVex.CommonComponents.FormHelper.Properties.Resources.TextFileLoadButtonClickFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.TextFileLoadButtonClickFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.TextFileLoadButtonClickFail, sender, exc);
 			}
 
 		}
@@ -694,11 +694,11 @@ namespace CalroVex.CommonComponents.FormHelper
 				if (button != null && button.Parent is StackPanel)
 				{
 					StackPanel parent = button.Parent as StackPanel;
-					foreach (var stack in parent.Children)  // have to go searching since how it works is find the first
+					foreach (var child in parent.Children)  // have to go searching since how it works is find the first
 					{
-						if (stack is TextBox)
+						if (child is TextBox)
 						{
-							TextBox textBox = stack as TextBox;
+							TextBox textBox = child as TextBox;
 
                             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog { CheckFileExists = true, FileName = textBox.Text };
 							if (System.Windows.Forms.DialogResult.OK == dialog.ShowDialog())
@@ -712,7 +712,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14455, CalroVex.CommonComponents.FormHelper.Properties.Resources.PathLookupButtonClickFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.PathLookupButtonClickFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.PathLookupButtonClickFail, sender, exc);
 			}
 		}
 
@@ -830,7 +830,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14456, CalroVex.CommonComponents.FormHelper.Properties.Resources.RadioButtonCheckedFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.RadioButtonCheckedFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.RadioButtonCheckedFail, sender, exc);
 			}
 		}
 
@@ -881,7 +881,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14457, CalroVex.CommonComponents.FormHelper.Properties.Resources.EquationEditFocusLostFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.EquationEditFocusLostFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.EquationEditFocusLostFail, sender, exc);
 			}
 		}
 
@@ -1001,7 +1001,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14460, CalroVex.CommonComponents.FormHelper.Properties.Resources.SelectorSelectionChangedFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.SelectorSelectionChangedFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.SelectorSelectionChangedFail, sender, exc);
 			}
 		}
 
@@ -1163,7 +1163,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14472, CalroVex.CommonComponents.FormHelper.Properties.Resources.SliderValueChangedFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.SliderValueChangedFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.SliderValueChangedFail, sender, exc);
 			}
 		}
 
@@ -1175,8 +1175,8 @@ namespace CalroVex.CommonComponents.FormHelper
 			{
 				if (scalar.IsNumeric)
 				{
-					double displayValue = variable.ConvertFromDisplay(control.Value, Preferences, VariableOverridesToUse);
-					scalar.SetNumericValue(displayValue);
+					double internalValue = variable.ConvertFromDisplay(control.Value, Preferences, VariableOverridesToUse);
+					scalar.SetNumericValue(internalValue);
 				}
 			}
 			return true;
@@ -1384,7 +1384,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				MainAppNotify.NotifyNoDialog(NotificationLevel.Debug, 14461, CalroVex.CommonComponents.FormHelper.Properties.Resources.ScalarChangedFail, exc);
+				MainAppNotify.NotifyNoDialog(NotificationLevel.Debug, NotificationNumber.ScalarChangedFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.ScalarChangedFail, exc);
 			}
 		}
 
@@ -1423,7 +1423,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14450, CalroVex.CommonComponents.FormHelper.Properties.Resources.ControlLostFocusFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.ControlLostFocusFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.ControlLostFocusFail, sender, exc);
 			}
 		}
 
@@ -1473,7 +1473,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			catch (Exception exc)
 			{
-				NotifyNoDialog(14451, CalroVex.CommonComponents.FormHelper.Properties.Resources.ControlTextChangedFail, sender, exc);
+				NotifyNoDialog(NotificationNumber.ControlTextChangedFail, CalroVex.CommonComponents.FormHelper.Properties.Resources.ControlTextChangedFail, sender, exc);
 			}
 		}
 
@@ -1481,9 +1481,6 @@ namespace CalroVex.CommonComponents.FormHelper
 		{
 			ControlToData(sender as FrameworkElement);
 		}
-
-
-
 
         public void ControlToolTipOpening(object sender, ToolTipEventArgs e)
         {
@@ -2026,8 +2023,8 @@ namespace CalroVex.CommonComponents.FormHelper
 				Guid rangeId = GetOverriddenRangeId(modifiedRangeBox);
 				if (GetDoCheckRange(modifiedRangeBox))
 				{
-					int overridenFlags = GetOverriddenFlags(modifiedRangeBox);
-					text = LimitsPool.MakeRangeString(scalar, variable, Preferences, Limits, overridenFlags != 0, overridenFlags, rangeId);
+					int overriddenFlags = GetOverriddenFlags(modifiedRangeBox);
+					text = LimitsPool.MakeRangeString(scalar, variable, Preferences, Limits, overriddenFlags != 0, overriddenFlags, rangeId);
 				}
 			}
 			return text;
@@ -2088,8 +2085,7 @@ namespace CalroVex.CommonComponents.FormHelper
 					{
 						if (showingControlNames && !string.IsNullOrEmpty(element.Name))
 						{
-							var control = new ToolTip { Content = element.Name };
-                            element.ToolTip = control;
+							element.ToolTip = new ToolTip { Content = element.Name };
                         }
 						if (element is Panel)
 						{
@@ -2529,9 +2525,6 @@ namespace CalroVex.CommonComponents.FormHelper
 				UpdateControl(element, variableId);
 			}
 		}
-
-
-
 
 		/// <summary>
 		/// Update the form to see if controls should be enabled or disabled.
