@@ -188,7 +188,7 @@ namespace CalroVex.CommonComponents.FormHelper
             set 
             {
                 // The ordering of this if important do not change it
-                DisconnnectLimits();
+                DisconnectLimits();
                 _limits = value;
                 ConnectLimits();
             }
@@ -944,7 +944,7 @@ namespace CalroVex.CommonComponents.FormHelper
             if (isDisposing == true)
             {
                 _scalars.Events.OnChanged -= scalar_Changed;
-                DisconnnectLimits();
+                DisconnectLimits();
                 for (int loop = 0; loop < _localVariablesWithOverride.Count; loop ++)
                 {
                     _localVariablesWithOverride[loop].VariableChanged -= LocalVariableChanged;
@@ -994,9 +994,9 @@ namespace CalroVex.CommonComponents.FormHelper
         private IVariableDisplay FindLocalVariable(Guid variableId)
         {
             IVariableDisplay variable = null;
-            for (int dummy = 0; dummy < _localVariablesWithOverride.Count; dummy++)
+            for (int index = 0; index < _localVariablesWithOverride.Count; index++)
             {
-                IVariableDisplay thisVariable = _localVariablesWithOverride[dummy];
+                IVariableDisplay thisVariable = _localVariablesWithOverride[index];
                 if (thisVariable.Id == variableId)
                 {
                     variable = thisVariable;
@@ -1023,7 +1023,7 @@ namespace CalroVex.CommonComponents.FormHelper
         /// <summary>
         /// This method unhooks the limits pool from the object
         /// </summary>
-        private void DisconnnectLimits()
+        private void DisconnectLimits()
         {
             if (_limits != null)
             {
@@ -1048,9 +1048,9 @@ namespace CalroVex.CommonComponents.FormHelper
             {
                 // If we are selectively notifying then check if the ids have changed
                 bool found = false;
-                for (int dummy = 0; dummy < e.Count; dummy++)
+                for (int index = 0; index < e.Count; index++)
                 {
-                    LimitChangedEventArgs limitChanged = e[dummy] as LimitChangedEventArgs;
+                    LimitChangedEventArgs limitChanged = e[index] as LimitChangedEventArgs;
                     if (limitChanged != null)
                     {
                         if (LimitsIdsToHandle.Contains(limitChanged.LimitId) == true)

@@ -18,14 +18,14 @@ namespace CalroVex.CommonComponents.FormHelper
 		private IVariablePreferences varPrefs;
 
 		/// <summary>Initializes a new instance of the <see cref="FieldPatcher"/> class.</summary>
-		/// <param name="p">The patching mode</param>
+		/// <param name="mode">The patching mode</param>
 		/// <param name="language">The language string.</param>
-		/// <param name="v">The variable preferences</param>
-		public FieldPatcher(FieldPatchMode p, string language, IVariablePreferences v)
+		/// <param name="preferences">The variable preferences</param>
+		public FieldPatcher(FieldPatchMode mode, string language, IVariablePreferences preferences)
 		{
-			patchMode = p;
+			patchMode = mode;
 			languageStr = language;
-			varPrefs = v;
+			varPrefs = preferences;
 		}
 
 		/// <summary>
@@ -34,7 +34,6 @@ namespace CalroVex.CommonComponents.FormHelper
 		/// <param name="tb">Text block to put localized or debug text.</param>
 		/// <param name="scalar">The scalar.</param>
 		/// <param name="variable">The variable.</param>
-
 		public void Patch(System.Windows.Controls.TextBlock tb, Scalar scalar, IVariableDisplay variable)
 		{
 			switch (patchMode)

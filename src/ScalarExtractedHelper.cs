@@ -23,16 +23,16 @@ namespace CalroVex.CommonComponents.FormHelper
             string units = string.Empty;
             if (!string.IsNullOrEmpty(text))
             {
-                string scalarValues = GetScalarValues(scalar);
+                string scalarValue = GetScalarValue(scalar);
                 if (variable is not null)
                 {
                     units = variable.GetCurrentUnits(prefs);
-                    value = FormatValue(prefs, scalarValues, variable);
+                    value = FormatValue(prefs, scalarValue, variable);
                 }
                 else
                 {
                     // data not associated with a variable
-                    value = scalarValues.Trim();
+                    value = scalarValue.Trim();
                 }
                 name = text;
                 return String.Format("{0} {1}", value, units);
@@ -44,7 +44,7 @@ namespace CalroVex.CommonComponents.FormHelper
             }
         }
 
-        private string GetScalarValues(Scalar scalar)
+        private string GetScalarValue(Scalar scalar)
         {
             string scalarValue = string.Empty;
 

@@ -18,12 +18,10 @@ namespace CalroVex.CommonComponents.FormHelper
 		/// <summary>Sets an error messages on a control</summary>
 		/// <param name="control">control to set the error on</param>
 		/// <param name="tooltipMessage">message to show when the mouse hovers over the control</param>
-		          
 		public abstract void SetError(object control, string tooltipMessage);
 
 		/// <summary>Clears error on a control</summary>
 		/// <param name="control">control to clear the error on</param>
-		          
 		public abstract void ClearError(object control);
 
 		/// <summary> Is control in the list?</summary>
@@ -69,7 +67,6 @@ namespace CalroVex.CommonComponents.FormHelper
 		}
 		
 		/// <summary>raises to notify the ControlsInError changed event</summary>
-		      
 		private void OnControlsInErrorChanged()
 		{
 			if (ControlsInErrorChanged != null)

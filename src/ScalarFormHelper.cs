@@ -189,8 +189,8 @@ namespace CalroVex.CommonComponents.FormHelper
             if (ControlIsLinked(control.Name) && control.Tag is not null)
             {
                 char lastChar = control.Name.ToLower()[control.Name.Length - 1];
-                if (lastChar == 'd' ||
-                    lastChar == 'u')
+                if (lastChar == DescriptorMarker ||
+                    lastChar == UnitMarker)
                     return;
 
                 Guid scalarId = (Guid)control.Tag;
@@ -259,8 +259,6 @@ namespace CalroVex.CommonComponents.FormHelper
             }
             return found;
         }
-
-        
 
         private int IndexOf(Guid scalarId)
         {

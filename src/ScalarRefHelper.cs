@@ -192,10 +192,10 @@ namespace CalroVex.CommonComponents.FormHelper
             {
                 using (StreamReader reader = new StreamReader(fileName))
                 {
-                    string r;
-                    while ((r = reader.ReadLine()) != null)
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        Match match = Regex.Match(r, @"({){1}[A-Za-z0-9]+(}){1}", RegexOptions.Compiled);
+                        Match match = Regex.Match(line, @"({){1}[A-Za-z0-9]+(}){1}", RegexOptions.Compiled);
                         if (!match.Success)
                             continue;
 

@@ -221,10 +221,10 @@ namespace CalroVex.CommonComponents.FormHelper
         }
         private bool ScalarPresent(Guid id)
         {
-            bool b = false;
+            bool found = false;
             if (_scalars.MainBucket.Contains(id))
             {
-                b = true;
+                found = true;
             }
             else
             {
@@ -232,12 +232,12 @@ namespace CalroVex.CommonComponents.FormHelper
                 {
                     if (bucket.Contains(id))
                     {
-                        b = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            return b;
+            return found;
         }
 
 

@@ -187,9 +187,9 @@ namespace CalroVex.CommonComponents.FormHelper
 
         private Size MeasureString(FrameworkElement control, string textToUse = null)
         {
-            Typeface fontFamily = GetTypeface(control);
+            Typeface typeface = GetTypeface(control);
 
-            if (fontFamily != null)
+            if (typeface != null)
             {
                 string text = textToUse ?? GetText(control);
 
@@ -199,7 +199,7 @@ namespace CalroVex.CommonComponents.FormHelper
                         text,
                         CultureInfo.CurrentUICulture,
                         FlowDirection.LeftToRight,
-                        fontFamily,
+                        typeface,
                         GetFontSize(control),
                         Brushes.Black
                     );

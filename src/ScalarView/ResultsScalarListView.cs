@@ -317,16 +317,15 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                 string val = "";
                 if (scalar.IsNumeric)
                 {
-                    IVariableDisplay var = VariablesManager.Instance.FindVariable(scalar.VariableId);
-                    if (var != null)
-                        val = var.Format(scalar.GetDouble(), Preferences, null, false, 0, false);
+                    IVariableDisplay variable = VariablesManager.Instance.FindVariable(scalar.VariableId);
+                    if (variable != null)
+                        val = variable.Format(scalar.GetDouble(), Preferences, null, false, 0, false);
                     else if (scalar.IsDisplayable)
                     {
                         switch (scalar.StorageType)
                         {
                             case ValueStorageType.Double:
-                                double valueDouble = scalar.GetDouble();
-                                val = valueDouble.ToString();
+                                val = scalar.GetDouble().ToString();
                                 break;
                             case ValueStorageType.Int32:
                                 val = scalar.ToString();

@@ -416,7 +416,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
         protected override void DisposeMain(bool isDisposing)
         {
             // Has object been disposed?
-            if (_alreadyDisposed == true)
+            if (_alreadyDisposed)
             {
                 return;
             }
@@ -669,14 +669,14 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
 
         private void FillListHelper(IScalarsViewable theScalars, string header, bool makeRowsVisible)
         {
-            List<ScalarLocation> stuff = theScalars.VisibleScalars;
+            List<ScalarLocation> visibleLocations = theScalars.VisibleScalars;
 
             // Only add visible scalars.
             var visibleScalars = new List<ScalarWrapper>();
 
             bool foundParents = DisplayCategories;
 
-            foreach (var location in stuff)
+            foreach (var location in visibleLocations)
             {
                 Scalar scalar = theScalars.GetScalar(location);
 
