@@ -212,7 +212,7 @@ namespace CalroVex.CommonComponents.FormHelper
                     NewLineOnAttributes = true
                 };
                 string xmlFile = Path.ChangeExtension(fileName, "xml");
-                using (XmlWriter w = XmlWriter.Create(xmlFile))
+                using (XmlWriter w = XmlWriter.Create(xmlFile, settings))
                 {
                     w.WriteStartDocument();
                     w.WriteStartElement("ScalarVarRecSet");
@@ -248,7 +248,7 @@ namespace CalroVex.CommonComponents.FormHelper
                             ScalarVarRec rec = new ScalarVarRec(r);
                             {
                                 Guid id = FindScalarVariableId(rec.ScalarName);
-                                rtnList.Add(id, rec);
+                                rtnList[id] = rec;
                             }
                         }
                     }

@@ -1116,9 +1116,9 @@ namespace CalroVex.CommonComponents.FormHelper
             {
                 if (scalar.IsNumeric)
                 {
-                    double value = variable.ConvertFromDisplay(control.Value, Preferences, VariableOverridesToUse);
+                    double value = control.Value / GetTrackBarMultiplier(variable);
 
-                    value = value / GetTrackBarMultiplier(variable);
+                    value = variable.ConvertFromDisplay(value, Preferences, VariableOverridesToUse);
 
                     // Clip in range of scalar and variable
                     DoubleRange limits = LimitsPool.GetRange(scalar, variable, Preferences, Limits);
@@ -1164,7 +1164,7 @@ namespace CalroVex.CommonComponents.FormHelper
                 else
                 {
                     TextBox textBox = control as TextBox;
-                    if (textBox != null)
+                    if (textBox != null && textBox.Tag != null)
                     {
                         ScalarVariableWrapper controlScalarAndVariable = GetScalarAndVariable((Guid) control.Tag);
                         if (controlScalarAndVariable.Scalar.Id == trackBarScalar.Id)

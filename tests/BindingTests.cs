@@ -176,12 +176,25 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Scalar width = host.AddScalar("Width", ValueStorageType.Double, TestHost.LengthVariable("Width"), "3", ranged: true);
                 host.Limits.SetRange(length.RangeId, 0, 100);
                 host.Limits.SetRange(width.RangeId, 0, 10);
+                Variable fahrenheit = TestHost.Register(new Variable(TestHost.IdOf("varHeat"), "Heat", "F", 1.8, 32) { Precision = 1 });
+                Scalar heat = host.AddScalar("Heat", ValueStorageType.Double, fahrenheit, "20", ranged: true);
+                host.Limits.SetRange(heat.RangeId, 0, 100);
                 var panel = new Panel();
+                Add(panel, new TextBox(), "notes"); // not linked: its Tag stays null
                 var box = Add(panel, new TextBox(), "link_Length_e");
                 var track = Add(panel, new TrackBar(), "link_Length_e");
                 var widthBox = Add(panel, new TextBox(), "link_Width_e");
+                var heatTrack = Add(panel, new TrackBar(), "link_Heat_e");
                 var editable = new Editable();
                 WinFormScalarFormControlHelper helper = host.Bind(panel, out string errors, editable);
+
+                track.Value = 2500; // the linked text box beside it follows
+                Assert.Equal(25, length.GetDouble(), 6);
+                Assert.Equal("25", box.Text);
+                Assert.Equal(680, heatTrack.Value); // 20 stored is 68.0 F
+                heatTrack.Value = 500;
+                Assert.Equal(10, heat.GetDouble(), 6);
+                length.SetValue(12.5);
 
                 Assert.Equal("0 to 100 mm", helper.GetToolTip(box));
                 Assert.Equal(10000, track.Maximum);

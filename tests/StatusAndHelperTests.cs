@@ -95,7 +95,7 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
         public void ScalarRefListIsWrittenBesideTheTextFile()
         {
             TestHost.Register(new Variable(TestHost.IdOf("varMode"), "Mode") { SwitchTexts = new[] { "Fast", "Slow" } });
-            foreach (string name in new[] { "RefMode", "RefWidth" })
+            foreach (string name in new[] { "RefMode", "RefWidth", "RefGap" })
                 ScalarManager2.Instance.Register(new ScalarDefinition(TestHost.IdOf(name), name, ValueStorageType.Int,
                     name == "RefMode" ? TestHost.IdOf("varMode") : TestHost.LengthVariable().Id));
             string folder = Path.Combine(Path.GetTempPath(), "ScalarRef" + Guid.NewGuid().ToString("N"));
@@ -103,15 +103,22 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
             try
             {
                 string file = Path.Combine(folder, "report.txt");
-                File.WriteAllLines(file, new[] { "Width: {RefWidth} wide", "Mode {RefMode}", "no reference", "{NotAScalar}", "again {RefWidth}" });
+                File.WriteAllLines(file, new[] { "Width: {RefWidth} wide", "Mode {RefMode}", "no reference", "{NotAScalar}", "again {RefWidth}", "Gap {RefGap}" });
                 ScalarRefHelper.BuildScalarRefList(file, new VariablePreferences());
 
-                XDocument xml = XDocument.Load(Path.Combine(folder, "report.xml"));
+                string xmlFile = Path.Combine(folder, "report.xml");
+                Assert.Equal("<ScalarVarRecSet>", File.ReadAllLines(xmlFile)[1]); // written with its indenting settings
+                XDocument xml = XDocument.Load(xmlFile);
                 var recs = xml.Root.Elements("ScalarVarRec").ToList();
-                Assert.Equal(new[] { "RefMode", "RefWidth" }, recs.Select(r => (string)r.Attribute("name")));
-                Assert.Equal(new[] { "Mode", "Length" }, recs.Select(r => (string)r.Element("RefText")));
-                Assert.Equal(new[] { "Fast", "Slow" }, recs[0].Descendants("SwitchText").Select(t => t.Value));
-                Assert.Empty(recs[1].Descendants("SwitchText"));
+                Assert.Equal(new[] { "RefGap", "RefMode", "RefWidth" }, recs.Select(r => (string)r.Attribute("name")));
+                Assert.Equal(new[] { "Length", "Mode", "Length" }, recs.Select(r => (string)r.Element("RefText")));
+                Assert.Equal(new[] { "Fast", "Slow" }, recs[1].Descendants("SwitchText").Select(t => t.Value));
+                Assert.Empty(recs[2].Descendants("SwitchText"));
+                // RefGap and RefWidth share a variable: the list is read back keyed by variable
+                var read = (System.Collections.IDictionary)typeof(ScalarRefHelper)
+                    .GetMethod("ReadScalarRefList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                    .Invoke(null, new object[] { xmlFile });
+                Assert.Equal(2, read.Count);
 
                 ScalarRefHelper.BuildScalarRefList(Path.Combine(folder, "missing.txt"), new VariablePreferences());
                 Assert.False(File.Exists(Path.Combine(folder, "missing.xml")));
