@@ -180,7 +180,10 @@ namespace CalroVex.CommonComponents.FormHelper
             List<CalroVex.CommonComponents.FormHelper.ScalarView.ScalarWrapper> scalars = scalarListView.GetScalars();
             foreach (var scalar in scalars)
             {
-                VisibleScalarIds.Add(new ScalarExtracted { ScalarId = scalar.Scalar.Id });
+                if (!Contains(scalar.Scalar.Id))
+                {
+                    VisibleScalarIds.Add(new ScalarExtracted { ScalarId = scalar.Scalar.Id });
+                }
             }
         }
 

@@ -466,7 +466,7 @@ namespace CalroVex.CommonComponents.FormHelper
 					{
 						if (control is CSuperCombo)
 						{
-							form.Tag = this;
+							form.Tag = null;
 						}
 						ItemsControl view = control as ItemsControl;
 						foreach (Object child in view.Items)
@@ -533,13 +533,17 @@ namespace CalroVex.CommonComponents.FormHelper
 						DataToControl(control);
 					}
 				}
+				control.LostFocus -= ControlLostFocus;
 				control.LostFocus += ControlLostFocus;
 				if (!(control is System.Windows.Controls.RichTextBox))
 				{
+					textBoxBase.TextChanged -= ControlTextChanged;
 					textBoxBase.TextChanged += ControlTextChanged;
+					textBoxBase.KeyUp -= TextBoxKeyUp;
 					textBoxBase.KeyUp += TextBoxKeyUp;
 				}
 				control.ToolTip = GetToolTip(control);
+                control.ToolTipOpening -= ControlToolTipOpening;
                 control.ToolTipOpening += ControlToolTipOpening;
 			}
 		}
@@ -630,10 +634,12 @@ namespace CalroVex.CommonComponents.FormHelper
 			}
 			else if (variable.Id == ScalarIds.PathLookupButton)
 			{
+				button.Click -= PathLookupButtonClick;
 				button.Click += PathLookupButtonClick;
 			}
 			else if (variable.Id == ScalarIds.TextFileLoadButton)
 			{
+				button.Click -= TextFileLoadButtonClick;
 				button.Click += TextFileLoadButtonClick;
 			}
 
@@ -734,6 +740,7 @@ namespace CalroVex.CommonComponents.FormHelper
 							if (index <= (int)variable.MaxRange)
 							{
 								ScalarToRadioButton(control, scalar, variable, index);
+								control.Checked -= RadioButtonChecked;
 								control.Checked += RadioButtonChecked;
 								UpdateControlEnable(control, scalar.Id);
 							}
@@ -849,7 +856,10 @@ namespace CalroVex.CommonComponents.FormHelper
 			ScalarToEquationEdit(equationEdit);
 			FrameworkElement editControl = equationEdit.EditControl as FrameworkElement;
 			if (editControl != null)
+			{
+				editControl.LostFocus -= EquationEditFocusLost;
 				editControl.LostFocus += EquationEditFocusLost;
+			}
 
 			FrameworkElement textBox = equationEdit.EditControl as FrameworkElement;
 			if (textBox != null)
@@ -971,6 +981,7 @@ namespace CalroVex.CommonComponents.FormHelper
 			Selector selector = control as Selector;
 			if (selector != null)
 			{
+				selector.SelectionChanged -= SelectorSelectionChanged;
 				selector.SelectionChanged += SelectorSelectionChanged;
 			}
 		}
@@ -1133,8 +1144,10 @@ namespace CalroVex.CommonComponents.FormHelper
 				slider.SmallChange = (ending - start) / 100;
 				slider.TickFrequency = slider.LargeChange; // slightly arbitrary - could have an option for this to be different
 				ScalarToSlider(slider, scalar, variable);
+				slider.ValueChanged -= SliderValueChanged;
 				slider.ValueChanged += SliderValueChanged;
 				control.ToolTip = GetToolTip(control);
+				control.ToolTipOpening -= ControlToolTipOpening;
 				control.ToolTipOpening += ControlToolTipOpening;
 			}
 			return errorMessage;
@@ -1923,7 +1936,9 @@ namespace CalroVex.CommonComponents.FormHelper
 							{
 								DataToControl(control); // use the attached scalar to set the check box
 								UpdateControlEnable(control, scalar.Id);
+								(control as CheckBox).Checked -= CheckBoxChecked;
 								(control as CheckBox).Checked += CheckBoxChecked;
+								(control as CheckBox).Unchecked -= CheckBoxChecked;
 								(control as CheckBox).Unchecked += CheckBoxChecked;
 							}
 							else if (control is IQuickPlot)
@@ -2730,6 +2745,11 @@ namespace CalroVex.CommonComponents.FormHelper
 						{
 							selector.SelectionChanged -= SelectorSelectionChanged;
 						}
+					}
+					else if (control is Slider)
+					{
+						(control as Slider).ValueChanged -= SliderValueChanged;
+						control.ToolTipOpening -= ControlToolTipOpening;
 					}
 					else if (control is Grid)
 					{

@@ -25,7 +25,9 @@ namespace CalroVex.CommonComponents.FormHelper
             SetGridEditDefaultValue(gridEdit, scalar, variable);
             ScalarToGridEdit(gridEdit, scalar, variable);
 
+            gridEdit.CellChanged     -= GridEditCellChanged;
             gridEdit.CellChanged     += GridEditCellChanged;
+            gridEdit.GridSizeChanged -= GridEditGridSizeChanged;
             gridEdit.GridSizeChanged += GridEditGridSizeChanged;
 
             return errorMessage;
@@ -110,6 +112,7 @@ namespace CalroVex.CommonComponents.FormHelper
                                 {
                                     cellElement.Tag        = ((FrameworkElement) gridEdit).Tag;
                                     cellElement.ToolTip    = _formHelper.GetToolTip(cellElement);
+                                    cellElement.ToolTipOpening -= _formHelper.ControlToolTipOpening;
                                     cellElement.ToolTipOpening += _formHelper.ControlToolTipOpening;
                                 }
 
