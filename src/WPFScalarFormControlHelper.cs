@@ -2196,9 +2196,9 @@ namespace CalroVex.CommonComponents.FormHelper
 					{
 						result = FindControl(controlName, content as Panel);
 					}
-					else if (content is FrameworkElement)
+					else if (content is FrameworkElement && (content as FrameworkElement).Name == controlName)
 					{
-						result = FindControl(controlName, content as FrameworkElement);
+						result = content as FrameworkElement;
 					}
 				}
 				else if (element is ItemsControl) // super combo
