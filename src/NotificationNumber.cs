@@ -57,5 +57,11 @@ namespace CalroVex.CommonComponents.FormHelper
 		public const ushort GetToolTipFail = 14471;
 		/// <summary>Slider value change fail.</summary>
 		public const ushort SliderValueChangedFail = 14472;
+		/// <summary>User scalar deleted (results log).</summary>
+		public const ushort UserScalarDelete = 14473;
+		/// <summary>All user scalars deleted (results log).</summary>
+		public const ushort UserScalarDeleteAll = 14474;
+		/// <summary>User scalars loaded (results log).</summary>
+		public const ushort UserScalarLoad = 14475;
 	}
 }

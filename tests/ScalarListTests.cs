@@ -53,6 +53,8 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal(new[] { "Main||", "Length|5.00|mm", "Width...||", "Width[1]|0.00|mm", "Width[2]|7.50|mm" }, Rows(list).Take(5));
                 Click(list, 5, RowY(2));
                 Assert.Equal(collapsed, Rows(list));
+                ScalarWrapper listRow = list.LightData.OfType<ScalarWrapper>().Single(w => w.Scalar.Id == widths.Id && w.ListIndex < 0);
+                Assert.False(listRow.SetColumnObjectData(1, "3")); // the row of the whole list has no value to set
 
                 Click(list, 210, RowY(1));
                 Key(list, Keys.F2);
@@ -76,12 +78,15 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
         [Fact]
         public void UserScalarsAreAddedEditedRenamedAndRemoved()
         {
-            var pool = new ResultsScalars();
+            var log = new ResultsLog();
+            var pool = new ResultsScalars(new ResultsFile(log));
             using (var boxes = new MessageBoxes())
             using (var host = new TestHost(pool))
             {
+                string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "UserScalars" + Guid.NewGuid().ToString("N"));
+                host.App.Prefs = new AppPrefs(folder);
                 host.AddScalar("Length", ValueStorageType.Double, TestHost.LengthVariable(), "5");
-                var list = Show(new ResultsScalarListView { AllowEditingAllColumns = true, CommandsEnabled = true }, host, pool);
+                var list = Show(new ResultsScalarListView { AllowEditingAllColumns = true, CommandsEnabled = true, SupportUndoAndLog = true }, host, pool);
                 Assert.Equal("UserScalarsAdd UserScalarsLoad", Enabled(list));
 
                 Assert.True(list.HandleCmd(new MenuItemWrapper("UserScalarsAdd")));
@@ -120,12 +125,70 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Click(list, 5, RowY(3));
                 list.HandleCmd(new MenuItemWrapper("UserScalarsRemove"));
                 Assert.Equal(new[] { "Main|", "Length|5.00", "User|", "Bias|1", "Click here to add a scalar|" }, Rows(list));
+
+                AnswerFileDialog(System.IO.Path.Combine(folder, new string('a', 300) + ".txt"));
+                list.HandleCmd(new MenuItemWrapper("UserScalarsSave"));
+                Assert.Equal(3, boxes.Seen.Count);
+                Assert.StartsWith("User scalars not saved: ", boxes.Seen[2]);
+                string file = System.IO.Path.Combine(folder, "Scalars", "saved.txt");
+                AnswerFileDialog(file);
+                list.HandleCmd(new MenuItemWrapper("UserScalarsSave"));
                 list.HandleCmd(new MenuItemWrapper("UserScalarsRemoveAll"));
                 Assert.Equal(new[] { "Main|", "Length|5.00", "User|", "Click here to add a scalar|" }, Rows(list));
+                AnswerFileDialog(file);
+                list.HandleCmd(new MenuItemWrapper("UserScalarsLoad"));
+                Assert.Equal(new[] { "Main|", "Length|5.00", "User|", "Bias|1", "Click here to add a scalar|" }, Rows(list));
+                Assert.Equal(new[] { "User scalar Factor deleted.", "All user scalars deleted.", "User scalars loaded from " + file + "." }, log.Records);
+                list.HandleCmd(new MenuItemWrapper("UserScalarsRemoveAll"));
                 Assert.Equal("UserScalarsAdd UserScalarsLoad", Enabled(list));
                 list.CommandsEnabled = false;
                 Assert.Equal("", Enabled(list));
+
+                var handler = new CountingHandler(); // a preference change reloads the user scalars once per list
+                list.VariablesHandler = handler;
+                list.Scalars = pool;
+                list.Scalars = pool;
+                ((VariablePreferences)handler.VariablePreferences).UnitSystem = "US";
+                Assert.Equal(1, handler.Loads);
+                list.Dispose();
+                ((VariablePreferences)handler.VariablePreferences).UnitSystem = "SI";
+                Assert.Equal(1, handler.Loads);
+                System.IO.Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>A results document whose log keeps the messages of its records.</summary>
+        private sealed class ResultsLog : IResultsDoc, IHasResultsLog
+        {
+            public readonly List<string> Records = new List<string>();
+
+            public void AddResultsLogRecord(byte level, ushort messageId, string message, string zoneName) => Records.Add(message);
+        }
+
+        /// <summary>Answers the next file dialog (Mono's DialogForm) as a user does: types fileName and clicks Save or Open.</summary>
+        private static void AnswerFileDialog(string fileName)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+                if (dialog == null) return;
+                timer.Dispose();
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            };
+            timer.Start();
+        }
+
+        /// <summary>A host's variables handler that counts the reloads asked of it.</summary>
+        private sealed class CountingHandler : IVariablesHandler
+        {
+            private readonly VariablesHandler _handler = new VariablesHandler();
+            public int Loads;
+            public IVariablePreferences VariablePreferences => _handler.VariablePreferences;
+            public VariableOverrideCollection SystemOverrides => _handler.SystemOverrides;
+            public IVariableDisplay GetVariable(Guid variableId) => _handler.GetVariable(variableId);
+            public void LoadSettings(VariablesHandlerSettingsType type, object source) => Loads++;
         }
 
         [Fact]

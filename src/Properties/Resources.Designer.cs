@@ -374,6 +374,18 @@ namespace CalroVex.CommonComponents.FormHelper.Properties
             }
         }
         
+        internal static string UserScalarsLoadFail {
+            get {
+                return ResourceManager.GetString("UserScalarsLoadFail", resourceCulture);
+            }
+        }
+        
+        internal static string UserScalarsSaveFail {
+            get {
+                return ResourceManager.GetString("UserScalarsSaveFail", resourceCulture);
+            }
+        }
+        
         internal static string WinFormScalarFormControlHelper_InitializeControl_Unknown {
             get {
                 return ResourceManager.GetString("WinFormScalarFormControlHelper_InitializeControl_Unknown", resourceCulture);

@@ -190,6 +190,8 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                         {
                             string objDesc = string.Format(Resources.ResultsLogUserScalarDelete, GetDescriptor(scalar.Id));
                             ResultsScalars.UserScalars.Remove(scalar.Id);
+                            if (SupportUndoAndLog)
+                                AddLogRecord(NotificationNumber.UserScalarDelete, objDesc);
                         }
                     }
                 }
@@ -204,6 +206,8 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                 {
                     ResultsScalars.UserScalars.Clear();
                     string objDesc = Resources.ResultsLogUserScalarDeleteAll;
+                    if (SupportUndoAndLog)
+                        AddLogRecord(NotificationNumber.UserScalarDeleteAll, objDesc);
                 }
             }
         }
@@ -236,8 +240,11 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                 {
                     ResultsScalars.SaveSpecialScalars(saveFileDialog.FileName);
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    OnModalFormShown();
+                    TAMessageBox.Show(App.MainForm, Resources.UserScalarsSaveFail, exc.Message, MessageBoxButtons.OK, MessageBoxIcon.Warning, "");
+                    OnModalFormClosed();
                 }
             }
         }
@@ -275,11 +282,16 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                             bool notifyLoadError = false;
                             ResultsScalars.LoadSpecialScalars(open.FileName, notifyLoadError);
                             string objDesc = string.Format(Resources.ResultsLogUserScalarLoad, open.FileName);
+                            if (SupportUndoAndLog)
+                                AddLogRecord(NotificationNumber.UserScalarLoad, objDesc);
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    OnModalFormShown();
+                    TAMessageBox.Show(App.MainForm, Resources.UserScalarsLoadFail, exc.Message, MessageBoxButtons.OK, MessageBoxIcon.Warning, "");
+                    OnModalFormClosed();
                 }
             }
         }

@@ -112,6 +112,7 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
 
                     if (VariablesHandler != null)
                     {
+                        VariablesHandler.VariablePreferences.PreferenceChanged -= UserPreferenceChanged;
                         VariablesHandler.VariablePreferences.PreferenceChanged += UserPreferenceChanged;
                     }
                 }

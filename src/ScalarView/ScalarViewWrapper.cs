@@ -484,6 +484,10 @@ namespace CalroVex.CommonComponents.FormHelper.ScalarView
                                         }
                                     }
                                 }
+                                else
+                                {
+                                    valueChanged = false;
+                                }
                             }
                             else
                             {
