@@ -194,7 +194,6 @@ namespace CalroVex.CommonComponents.FormHelper.Tests
                 Assert.Equal(680, heatTrack.Value); // 20 stored is 68.0 F
                 heatTrack.Value = 500;
                 Assert.Equal(10, heat.GetDouble(), 6);
-                length.SetValue(12.5);
 
                 Assert.Equal("0 to 100 mm", helper.GetToolTip(box));
                 Assert.Equal(10000, track.Maximum);
